@@ -65,7 +65,7 @@ namespace SqlScriptCreator.Generators
             // clause.
             for (int i = 0; i < idx; i++)
             {
-                sb.AppendLine("\t" + variableNames[i] + " = " + columnNames[i]);
+                sb.AppendLine("\t" + variableNames[i] + " = " + columnNames[i] + (i + 1 < idx ? "," : ""));
             }
             sb.AppendLine("-- TODO: merge the two SELECT operations");
             // The query, complete with its own SELECT, is appended after the assignment list, and

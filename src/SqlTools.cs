@@ -30,12 +30,13 @@ namespace SqlScriptCreator.Generators
                     return "CONVERT(DATETIME,'" + data.ToString().Replace("'", "''") + "')";
                 }
 
-                // Goes through double, so large or very precise decimal and money values can lose
-                // digits.
-                if (dataType.ToLower() == "float" ||
-                    dataType.ToLower() == "decimal" ||
-                    dataType.ToLower() == "money")
+                if (dataType.ToLower() == "float")
                     return Convert.ToDouble(data).ToString(sqlCultureInfo.NumberFormat);
+
+                // Decimal and money go through decimal, so every digit stays.
+                if (dataType.ToLower() == "decimal" ||
+                    dataType.ToLower() == "money")
+                    return Convert.ToDecimal(data).ToString(sqlCultureInfo.NumberFormat);
 
                 if (dataType.ToLower() == "varchar" ||
                     dataType.ToLower() == "char" )
