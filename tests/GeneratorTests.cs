@@ -162,20 +162,17 @@ namespace SqlScriptCreator.Generators.Tests
         }
 
         [Fact]
-        public void TextNtextAndImageColumnsGetNoVariable()
+        public void CursorGivesTextNtextAndImageColumnsNoVariable()
         {
             DataTable schema = Schema(new object[] { 4, "int", "Id" }, new object[] { 16, "text", "Body" },
                 new object[] { 16, "ntext", "Note" }, new object[] { 16, "image", "Cover" },
                 new object[] { 50, "nvarchar", "Title" });
 
             string cursor = _manager.TableStructureBasedScripts[0].generateScript(Query, null, schema);
-            string selectInto = _manager.TableStructureBasedScripts[3].generateScript(Query, null, schema);
 
+            // The select-into job's test covers that generator's skip of a text column.
             Assert.Contains("FETCH NEXT FROM curQuery INTO @Id, @Title", Lines(cursor));
             Assert.Equal(2, Lines(cursor).Count(l => l.StartsWith("DECLARE @")));
-            Assert.Contains("\t@Id = Id,", Lines(selectInto));
-            Assert.Contains("\t@Title = Title", Lines(selectInto));
-            Assert.Equal(2, Lines(selectInto).Count(l => l.StartsWith("DECLARE @")));
         }
 
         [Fact]
