@@ -32,14 +32,8 @@ namespace SqlScriptCreator.Example
             dtQueryResult.Rows.Add(2, "Atlas", DBNull.Value, false);
 
             ScriptGeneratorManager manager = ScriptGeneratorManager.Instance;
-            foreach (IScriptGenerator generator in manager.TableDataBasedScripts)
-            {
-                CaseBlockGenerator caseBlock = generator as CaseBlockGenerator;
-                if (caseBlock != null)
-                {
-                    caseBlock.WhenColumnName = "Id";
-                }
-            }
+            // The case block's script stays empty until its WHEN column is set.
+            ((CaseBlockGenerator)manager.TableDataBasedScripts[0]).WhenColumnName = "Id";
 
             foreach (IScriptGenerator generator in manager.TableStructureBasedScripts)
             {
