@@ -64,8 +64,10 @@ namespace SqlScriptCreator.Generators
             if (dtQueryResult != null)
             {
                 DataTable dt = dtQueryResult;
-                // Returns an empty script when the WHEN column is unset or not in the result.
-                if (WhenColumnName != null && dt.Columns.Contains(WhenColumnName))
+                // Returns an empty script when the WHEN column is unset or not in the result, or when
+                // a THEN column is named that is not in the result.
+                if (WhenColumnName != null && dt.Columns.Contains(WhenColumnName) &&
+                    (String.IsNullOrEmpty(ThenColumnName) || dt.Columns.Contains(ThenColumnName)))
                 {
                     int thenColumnIndex = 0;
                     int whenColumnIndex = dt.Columns.IndexOf(WhenColumnName);
@@ -82,7 +84,7 @@ namespace SqlScriptCreator.Generators
                         thenColumnIndex = dt.Columns.IndexOf(ThenColumnName);
                         thenDataTypeName = dtParameters.Rows[thenColumnIndex]["DataTypeName"].ToString();
                     }
-                    if (CommentColumn != null && CommentColumn.Length > 0)
+                    if (CommentColumn != null && dt.Columns.Contains(CommentColumn))
                     {
                         commentColumnIndex = dt.Columns.IndexOf(CommentColumn);
                         string tmpDataType = dtParameters.Rows[commentColumnIndex]["DataTypeName"].ToString();
@@ -125,7 +127,10 @@ namespace SqlScriptCreator.Generators
                         sb.Append("\tWHEN " + whenValues[i] + " THEN " + thenValues[i]);
                         sb.AppendLine(comments[i]);
                     }
-                    sb.AppendLine("\tELSE 0");
+                    // Character THEN values get ELSE NULL, as ELSE 0 would make the server convert
+                    // them to int.
+                    bool characterThen = thenDataTypeName.ToLower().Contains("char") || thenDataTypeName.ToLower().Contains("text");
+                    sb.AppendLine("\tELSE " + (characterThen ? "NULL" : "0"));
                     sb.AppendLine("END");
 
                 }

@@ -44,8 +44,7 @@ namespace SqlScriptCreator.Generators
         public string generateScript(string query, DataTable dtQueryResult, DataTable dtParameters)
         {
             StringBuilder sb = new StringBuilder();
-            // Sized for all schema rows, but only the first idx entries are filled when columns
-            // are skipped.
+            // One entry per schema row, so the FETCH INTO list matches the cursor's columns.
             string[] variableNames = new string[dtParameters.Rows.Count];
             string[] printVariableNames = new string[dtParameters.Rows.Count];
             int idx = 0;
@@ -55,17 +54,19 @@ namespace SqlScriptCreator.Generators
                 string dataTypeName = dr["DataTypeName"].ToString();
                 string baseColumnName = dr["BaseColumnName"].ToString();
 
-                // text, ntext and image columns get no variable, yet still reach the FETCH, so its
-                // INTO list is shorter than the query's column list.
-                if (SqlTools.isValidForLocalVariable(dataTypeName))
+                // text, ntext and image cannot be local variables, so they are fetched into
+                // VARCHAR(MAX), NVARCHAR(MAX) and VARBINARY(MAX) variables instead.
+                if (!SqlTools.isValidForLocalVariable(dataTypeName))
                 {
-                    variableNames[idx] = "@" + VariablePrefix + baseColumnName + VariableSuffix;
-                    // CONVERT to VARCHAR and ISNULL keep PRINT working for any type and stop one
-                    // NULL from making the whole concatenation NULL.
-                    printVariableNames[idx] = "ISNULL(CONVERT(VARCHAR, " + variableNames[idx] + "), '')";
-                    sb.AppendLine("DECLARE " + variableNames[idx] + " " + SqlTools.getDatatypeExpression(dataTypeName, columnSize));
-                    idx++;
+                    dataTypeName = dataTypeName.ToLower() == "image" ? "varbinary" : dataTypeName.ToLower().Replace("text", "varchar");
+                    columnSize = Int32.MaxValue;
                 }
+                variableNames[idx] = "@" + VariablePrefix + baseColumnName + VariableSuffix;
+                // CONVERT to VARCHAR(MAX) and ISNULL keep PRINT working for any type and length and
+                // stop one NULL from making the whole concatenation NULL.
+                printVariableNames[idx] = "ISNULL(CONVERT(VARCHAR(MAX), " + variableNames[idx] + "), '')";
+                sb.AppendLine("DECLARE " + variableNames[idx] + " " + SqlTools.getDatatypeExpression(dataTypeName, columnSize));
+                idx++;
 
 
             }

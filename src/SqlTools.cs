@@ -24,10 +24,14 @@ namespace SqlScriptCreator.Generators
                     return "NULL";
                 }
 
-                if (dataType.ToLower() == "datetime")
+                if (dataType.ToLower() == "datetime" ||
+                    dataType.ToLower() == "smalldatetime" ||
+                    dataType.ToLower() == "date")
                 {
-                    // Single quotes are doubled so the value stays inside the string literal.
-                    return "CONVERT(DATETIME,'" + data.ToString().Replace("'", "''") + "')";
+                    // ISO 8601 text reads as the same date whatever the machine's locale or the
+                    // server's date format; single quotes are doubled so the value stays inside the
+                    // string literal.
+                    return "CONVERT(DATETIME,'" + Convert.ToDateTime(data).ToString("yyyy-MM-ddTHH:mm:ss.fff", sqlCultureInfo).Replace("'", "''") + "')";
                 }
 
                 if (dataType.ToLower() == "float")
@@ -39,12 +43,16 @@ namespace SqlScriptCreator.Generators
                     return Convert.ToDecimal(data).ToString(sqlCultureInfo.NumberFormat);
 
                 if (dataType.ToLower() == "varchar" ||
-                    dataType.ToLower() == "char" )
+                    dataType.ToLower() == "char" ||
+                    dataType.ToLower() == "text" ||
+                    dataType.ToLower() == "uniqueidentifier" )
                     return "'" + data.ToString().Replace("'", "''") + "'";
 
                 // The N prefix keeps non-ASCII characters in Unicode columns.
                 if (dataType.ToLower() == "nvarchar" ||
-                    dataType.ToLower() == "nchar" )
+                    dataType.ToLower() == "nchar" ||
+                    dataType.ToLower() == "ntext" ||
+                    dataType.ToLower() == "xml" )
                     return "N'" + data.ToString().Replace("'", "''") + "'";
 
                 if (dataType.ToLower() == "bit")
@@ -53,6 +61,12 @@ namespace SqlScriptCreator.Generators
                         return "1";
                     return "0";
             }
+
+                // Bytes become a hex literal instead of the array's type name.
+                if (dataType.ToLower() == "varbinary" ||
+                    dataType.ToLower() == "binary" ||
+                    dataType.ToLower() == "image")
+                    return "0x" + Convert.ToHexString((byte[])data);
 
             // Other types, such as int, are emitted via their ToString text with no quoting.
             return data.ToString();
@@ -73,8 +87,8 @@ namespace SqlScriptCreator.Generators
         }
 
         /// <summary>
-        /// Only character types get a length; e.g. ("nvarchar", 50) gives "NVARCHAR(50)" and
-        /// ("int", 4) gives "INT".
+        /// Only character and binary types get a length; e.g. ("nvarchar", 50) gives "NVARCHAR(50)",
+        /// ("int", 4) gives "INT" and the size int.MaxValue, reported for (MAX) types, gives "(MAX)".
         /// </summary>
         public static string getDatatypeExpression(string datatype, int size)
         {
@@ -82,9 +96,11 @@ namespace SqlScriptCreator.Generators
             if (datatype.ToLower() == "varchar" ||
                 datatype.ToLower() == "char" ||
                 datatype.ToLower() == "nvarchar" ||
-                datatype.ToLower() == "nchar")
+                datatype.ToLower() == "nchar" ||
+                datatype.ToLower() == "varbinary" ||
+                datatype.ToLower() == "binary")
             {
-                dtSize = "(" + size.ToString() + ")";
+                dtSize = "(" + (size == Int32.MaxValue ? "MAX" : size.ToString()) + ")";
             }
 
             return datatype.ToUpper() + dtSize;

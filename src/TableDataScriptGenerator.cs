@@ -44,6 +44,7 @@ namespace SqlScriptCreator.Generators
             StringBuilder sb = new StringBuilder();
             string[] columnNames = new string[dtParameters.Rows.Count];
             string[] columnTypes = new string[dtParameters.Rows.Count];
+            int[] columnIndexes = new int[dtParameters.Rows.Count];
 
             if (dtQueryResult != null)
             {
@@ -61,6 +62,7 @@ namespace SqlScriptCreator.Generators
                     {
                         columnNames[idx] = baseColumnName;
                         columnTypes[idx] = dataTypeName;
+                        columnIndexes[idx] = i;
                         idx++;
                     }
 
@@ -77,9 +79,9 @@ namespace SqlScriptCreator.Generators
                     sb.Append("VALUES (");
                     for(int i = 0;i < idx;i++)
                     {
-                        // Looks up values by base column name, so it needs a result column with
-                        // that exact name.
-                        sb.Append(SqlTools.getSqlDataRepresentation(dr[columnNames[i]], columnTypes[i]));
+                        // Looks up values by column place, as the schema rows follow the result's
+                        // column order, so aliased and repeated column names read the right value.
+                        sb.Append(SqlTools.getSqlDataRepresentation(dr[columnIndexes[i]], columnTypes[i]));
                         if (i + 1 < idx)
                         {
                         sb.Append(", ");

@@ -74,9 +74,9 @@ namespace SqlScriptCreator.Generators.Tests
                 "DECLARE curQuery CURSOR FOR", Query, "", "OPEN curQuery", "",
                 "FETCH NEXT FROM curQuery INTO @Id, @Title, @Code", "",
                 "WHILE @@FETCH_STATUS = 0", "BEGIN",
-                "\tPRINT ISNULL(CONVERT(VARCHAR, @Id), '') + '  ' +",
-                "\t\tISNULL(CONVERT(VARCHAR, @Title), '') + '  ' +",
-                "\t\tISNULL(CONVERT(VARCHAR, @Code), '')",
+                "\tPRINT ISNULL(CONVERT(VARCHAR(MAX), @Id), '') + '  ' +",
+                "\t\tISNULL(CONVERT(VARCHAR(MAX), @Title), '') + '  ' +",
+                "\t\tISNULL(CONVERT(VARCHAR(MAX), @Code), '')",
                 "\tFETCH NEXT FROM curQuery INTO @Id, @Title, @Code", "END", "",
                 "CLOSE curQuery", "DEALLOCATE curQuery", "" }, Lines(script));
         }
@@ -105,13 +105,13 @@ namespace SqlScriptCreator.Generators.Tests
         [Fact]
         public void SelectRowIntoVariablesSeparatesAssignmentsWithCommas()
         {
-            DataTable schema = Schema(new object[] { 4, "int", "Id" }, new object[] { 50, "nvarchar", "Title" },
+            DataTable schema = Schema(new object[] { 4, "int", "Id" }, new object[] { int.MaxValue, "nvarchar", "Title" },
                 new object[] { 16, "text", "Body" });
 
             string script = _manager.TableStructureBasedScripts[3].generateScript(Query, null, schema);
 
             Assert.Equal(new[] {
-                "DECLARE @Id INT", "DECLARE @Title NVARCHAR(50)", "", "SELECT TOP 1", "\t@Id = Id,", "\t@Title = Title",
+                "DECLARE @Id INT", "DECLARE @Title NVARCHAR(MAX)", "", "SELECT TOP 1", "\t@Id = Id,", "\t@Title = Title",
                 "-- TODO: merge the two SELECT operations", Query, "", "" }, Lines(script));
         }
 
@@ -143,7 +143,7 @@ namespace SqlScriptCreator.Generators.Tests
 
             Assert.Equal(new[] {
                 "CASE Code", "\tWHEN 'A' THEN N'Alpha' -- first", "\tWHEN 'B' THEN N'Beta' -- second",
-                "\tELSE 0", "END", "" }, Lines(script));
+                "\tELSE NULL", "END", "" }, Lines(script));
         }
 
         [Fact]
@@ -151,7 +151,7 @@ namespace SqlScriptCreator.Generators.Tests
         {
             DataTable schema = Schema(new object[] { 4, "int", "id" }, new object[] { 50, "nvarchar", "Title" },
                 new object[] { 4, "int", "Pages" });
-            DataTable result = Result(new[] { "id", "Title", "Pages" },
+            DataTable result = Result(new[] { "id", "Name", "Pages" },
                 new object[] { 1, "Atlas", 120 }, new object[] { 2, "Maps", 80 });
 
             string script = _manager.TableDataBasedScripts[1].generateScript(Query, result, schema);
@@ -162,7 +162,7 @@ namespace SqlScriptCreator.Generators.Tests
         }
 
         [Fact]
-        public void CursorGivesTextNtextAndImageColumnsNoVariable()
+        public void CursorFetchesTextNtextAndImageColumnsIntoMaxVariables()
         {
             DataTable schema = Schema(new object[] { 4, "int", "Id" }, new object[] { 16, "text", "Body" },
                 new object[] { 16, "ntext", "Note" }, new object[] { 16, "image", "Cover" },
@@ -170,9 +170,9 @@ namespace SqlScriptCreator.Generators.Tests
 
             string cursor = _manager.TableStructureBasedScripts[0].generateScript(Query, null, schema);
 
-            // The select-into job's test covers that generator's skip of a text column.
-            Assert.Contains("FETCH NEXT FROM curQuery INTO @Id, @Title", Lines(cursor));
-            Assert.Equal(2, Lines(cursor).Count(l => l.StartsWith("DECLARE @")));
+            Assert.Equal(new[] { "DECLARE @Id INT", "DECLARE @Body VARCHAR(MAX)", "DECLARE @Note NVARCHAR(MAX)",
+                "DECLARE @Cover VARBINARY(MAX)", "DECLARE @Title NVARCHAR(50)" }, Lines(cursor).Take(5));
+            Assert.Contains("FETCH NEXT FROM curQuery INTO @Id, @Body, @Note, @Cover, @Title", Lines(cursor));
         }
 
         [Fact]
@@ -205,11 +205,16 @@ namespace SqlScriptCreator.Generators.Tests
             DataTable schema = Schema(new object[] { 50, "nvarchar", "Name" }, new object[] { 10, "varchar", "Code" },
                 new object[] { 1, "bit", "Active" }, new object[] { 8, "datetime", "Created" },
                 new object[] { 8, "float", "Ratio" }, new object[] { 17, "decimal", "Amount" },
-                new object[] { 4, "int", "Pages" });
+                new object[] { 4, "int", "Pages" }, new object[] { 16, "text", "Body" }, new object[] { 16, "ntext", "Note" },
+                new object[] { 16, "uniqueidentifier", "Guid" }, new object[] { 3, "date", "Day" }, new object[] { -1, "xml", "Doc" },
+                new object[] { 2, "varbinary", "Hash" });
             DateTime created = new DateTime(2024, 5, 1, 13, 30, 0);
-            DataTable result = Result(new[] { "Name", "Code", "Active", "Created", "Ratio", "Amount", "Pages" },
-                new object[] { "O'Neil", "It's", true, created, 1.5, 12345678901234567.89m, DBNull.Value },
-                new object[] { DBNull.Value, DBNull.Value, false, DBNull.Value, DBNull.Value, DBNull.Value, 7 });
+            DataTable result = Result(new[] { "Name", "Code", "Active", "Created", "Ratio", "Amount", "Pages", "Body", "Note",
+                "Guid", "Day", "Doc", "Hash" },
+                new object[] { "O'Neil", "It's", true, created, 1.5, 12345678901234567.89m, DBNull.Value, "a b", "c d",
+                    Guid.Empty, created.Date, "<a/>", new byte[] { 1, 171 } },
+                new object[] { DBNull.Value, DBNull.Value, false, DBNull.Value, DBNull.Value, DBNull.Value, 7,
+                    DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value });
             CultureInfo culture = CultureInfo.CurrentCulture;
             string script;
             try
@@ -222,18 +227,20 @@ namespace SqlScriptCreator.Generators.Tests
                 CultureInfo.CurrentCulture = culture;
             }
 
-            Assert.Equal("VALUES (N'O''Neil', 'It''s', 1, CONVERT(DATETIME,'"
-                + created.ToString(new CultureInfo("de-DE")) + "'), 1.5, 12345678901234567.89, NULL)", Lines(script)[1]);
-            Assert.Equal("VALUES (NULL, NULL, 0, NULL, NULL, NULL, 7)", Lines(script)[3]);
+            Assert.Equal("VALUES (N'O''Neil', 'It''s', 1, CONVERT(DATETIME,'2024-05-01T13:30:00.000'), 1.5, "
+                + "12345678901234567.89, NULL, 'a b', N'c d', '00000000-0000-0000-0000-000000000000', "
+                + "CONVERT(DATETIME,'2024-05-01T00:00:00.000'), N'<a/>', 0x01AB)", Lines(script)[1]);
+            Assert.Equal("VALUES (NULL, NULL, 0, NULL, NULL, NULL, 7, NULL, NULL, NULL, NULL, NULL, NULL)", Lines(script)[3]);
         }
 
         [Fact]
-        public void CaseBlockUsesThenValueWithoutThenColumn()
+        public void CaseBlockUsesThenValueWithoutThenColumnAndNoCommentForMissingCommentColumn()
         {
             DataTable schema = Schema(new object[] { 4, "int", "Id" });
             DataTable result = Result(new[] { "Id" }, new object[] { 3 }, new object[] { 5 });
             CaseBlockGenerator generator = (CaseBlockGenerator)_manager.TableDataBasedScripts[0];
             generator.WhenColumnName = "Id";
+            generator.CommentColumn = "Missing";
 
             string script = generator.generateScript(Query, result, schema);
 
@@ -250,6 +257,8 @@ namespace SqlScriptCreator.Generators.Tests
             caseBlock.WhenColumnName = "Missing";
             Assert.Equal("", caseBlock.generateScript(Query, result, schema));
             caseBlock.WhenColumnName = "Id";
+            caseBlock.ThenColumnName = "Missing";
+            Assert.Equal("", caseBlock.generateScript(Query, result, schema));
             Assert.Equal("", caseBlock.generateScript(Query, null, schema));
             Assert.Equal("", _manager.TableDataBasedScripts[1].generateScript(Query, null, schema));
         }
