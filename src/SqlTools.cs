@@ -29,9 +29,8 @@ namespace SqlScriptCreator.Generators
                     dataType.ToLower() == "date")
                 {
                     // ISO 8601 text reads as the same date whatever the machine's locale or the
-                    // server's date format; single quotes are doubled so the value stays inside the
-                    // string literal.
-                    return "CONVERT(DATETIME,'" + Convert.ToDateTime(data).ToString("yyyy-MM-ddTHH:mm:ss.fff", sqlCultureInfo).Replace("'", "''") + "')";
+                    // server's date format.
+                    return "CONVERT(DATETIME,'" + Convert.ToDateTime(data).ToString("yyyy-MM-ddTHH:mm:ss.fff", sqlCultureInfo) + "')";
                 }
 
                 if (dataType.ToLower() == "float")
