@@ -11,13 +11,13 @@ namespace SqlScriptCreator.Generators
     /// </summary>
     public class TableFunctionGenerator : IScriptGenerator
     {
-        private string _funtionName = "dbo.myFunction";
+        private string _functionName = "dbo.myFunction";
 
         [Category("Function settings")]
         public string FunctionName
         {
-            get { return _funtionName; }
-            set { _funtionName = value; }
+            get { return _functionName; }
+            set { _functionName = value; }
         }
 
         private string _columnPrefix;
