@@ -63,15 +63,13 @@ namespace SqlScriptCreator.Generators
 
             if (dtQueryResult != null)
             {
-                DataTable dt = dtQueryResult;
                 // Returns an empty script when the WHEN column is unset or not in the result, or when
                 // a THEN column is named that is not in the result.
-                if (WhenColumnName != null && dt.Columns.Contains(WhenColumnName) &&
-                    (String.IsNullOrEmpty(ThenColumnName) || dt.Columns.Contains(ThenColumnName)))
+                if (WhenColumnName != null && dtQueryResult.Columns.Contains(WhenColumnName) &&
+                    (String.IsNullOrEmpty(ThenColumnName) || dtQueryResult.Columns.Contains(ThenColumnName)))
                 {
                     int thenColumnIndex = 0;
-                    int whenColumnIndex = dt.Columns.IndexOf(WhenColumnName);
-                    int commentColumnIndex = 0;
+                    int whenColumnIndex = dtQueryResult.Columns.IndexOf(WhenColumnName);
                     // Assumes dtParameters rows are in the same order as dtQueryResult columns, so
                     // a column index picks its schema row.
                     string whenDataTypeName = dtParameters.Rows[whenColumnIndex]["DataTypeName"].ToString();
@@ -81,16 +79,11 @@ namespace SqlScriptCreator.Generators
                     // An empty ThenColumnName means every branch uses the fixed ThenValue instead.
                     if (ThenColumnName != null && ThenColumnName.Length > 0)
                     {
-                        thenColumnIndex = dt.Columns.IndexOf(ThenColumnName);
+                        thenColumnIndex = dtQueryResult.Columns.IndexOf(ThenColumnName);
                         thenDataTypeName = dtParameters.Rows[thenColumnIndex]["DataTypeName"].ToString();
                     }
-                    if (CommentColumn != null && dt.Columns.Contains(CommentColumn))
-                    {
-                        commentColumnIndex = dt.Columns.IndexOf(CommentColumn);
-                        string tmpDataType = dtParameters.Rows[commentColumnIndex]["DataTypeName"].ToString();
-                    }
 
-                    foreach (DataRow dr in dt.Rows)
+                    foreach (DataRow dr in dtQueryResult.Rows)
                     {
                         string whenValue = SqlTools.getSqlDataRepresentation(dr[WhenColumnName], whenDataTypeName);
                         // Only the first row with a given WHEN value counts; later duplicates are
@@ -108,7 +101,7 @@ namespace SqlScriptCreator.Generators
                             }
                             // A comment is added only when the column exists; otherwise an empty
                             // entry keeps comments aligned with whenValues by index.
-                            if (CommentColumn != null && dt.Columns.Contains(CommentColumn))
+                            if (CommentColumn != null && dtQueryResult.Columns.Contains(CommentColumn))
                             {
                                 comments.Add(" -- " + dr[CommentColumn].ToString());
                             }
