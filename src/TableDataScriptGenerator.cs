@@ -39,7 +39,7 @@ namespace SqlScriptCreator.Generators
         {
             return "Table data script";
         }
-        public string generateScript(string query, System.Data.DataTable dtQueryResult, System.Data.DataTable dtParameters)
+        public string generateScript(string query, DataTable dtQueryResult, DataTable dtParameters)
         {
             StringBuilder sb = new StringBuilder();
             string[] columnNames = new string[dtParameters.Rows.Count];
